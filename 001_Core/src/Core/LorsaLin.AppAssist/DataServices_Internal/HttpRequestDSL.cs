@@ -1,0 +1,27 @@
+using LorsaLin.AppAssist.Enums;
+using LorsaLin.AppAssistShared;
+using System;
+using System.Linq;
+
+namespace LorsaLin.AppAssist
+{
+    internal sealed class HttpRequestDSL
+    {
+        internal static void DownloadFile(string url, string downloadPath)
+        {
+            ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.HttpRequestDownloadFile, new string[] { url, downloadPath });
+            if (!System.IO.File.Exists(downloadPath))
+                throw new ApplicationException("'" + url + "' failed to be downloaded at " + downloadPath);
+        }
+
+        internal static string GetMyIPAddress()
+        {
+            var getMyIPAddresses = ConsoleServiceDSL.Instance.Get(ServiceConsoleOperation.HttpRequestGetMyIPAddress);
+            if (getMyIPAddresses != null && getMyIPAddresses.Count > 0)
+            {
+                return getMyIPAddresses.FirstOrDefault();
+            }
+            return string.Empty;
+        }
+    }
+}

@@ -1,0 +1,30 @@
+using Newtonsoft.Json;
+using LorsaLin.AppAssist.Entities;
+
+namespace LorsaLin.AppAssistClient
+{
+    internal sealed class MachineInfoDSL
+    {
+        private const string MachineInfoUrl = "http://localhost:40600/appassist/getmachineinfo";
+
+        public static string GetDeviceId()
+        {
+            var machineInfo = GetMachineInfo();
+            return machineInfo?.DeviceId;
+        }
+
+        private static MachineInfo GetMachineInfo()
+        {
+            var httpResponse = HttpClientDSL.Get(MachineInfoUrl);
+            if (string.IsNullOrEmpty(httpResponse))
+            {
+                return null;
+            }
+
+            httpResponse = JsonConvert.DeserializeObject<string>(httpResponse);
+
+            var machineInfo = JsonConvert.DeserializeObject<ResponseEntityInfo<MachineInfo>>(httpResponse);
+            return machineInfo?.Entity;
+        }
+    }
+}
