@@ -5,7 +5,7 @@ namespace LorsaLin.AppAssistClient
 {
     internal sealed class MachineInfoDSL
     {
-        private const string MachineInfoUrl = "http://localhost:40600/appassist/getmachineinfo";
+        private const string MachineInfoUrl = "http://localhost:40600/appassist/GetMachineInfo";
 
         public static string GetDeviceId()
         {

@@ -84,7 +84,7 @@ namespace LorsaLin.AppAssist
                             sr.WriteLine(arg);
                 }
                 string processArgs = " ServiceConsole " + argFileName;
-                if (new ServiceConsoleOperation[] { ServiceConsoleOperation.GetMachineInfo, ServiceConsoleOperation.HttpRequestDownloadFile }.Contains(serviceConsoleOperation))
+                if (new ServiceConsoleOperation[] { ServiceConsoleOperation.GetDeviceId, ServiceConsoleOperation.DownloadFile }.Contains(serviceConsoleOperation))
                     CreateProcessAsAdmin.StartProcessAndWaitUntilExist(serviceConsolePath, processArgs, 5.0 * 60.0);
                 else
                     CreateProcessAsUserWrapper.LaunchChildProcess(serviceConsolePath, processArgs);

@@ -9,14 +9,14 @@ namespace LorsaLin.AppAssist
     {
         internal static void DownloadFile(string url, string downloadPath)
         {
-            ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.HttpRequestDownloadFile, new string[] { url, downloadPath });
+            ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.DownloadFile, new string[] { url, downloadPath });
             if (!System.IO.File.Exists(downloadPath))
                 throw new ApplicationException("'" + url + "' failed to be downloaded at " + downloadPath);
         }
 
         internal static string GetMyIPAddress()
         {
-            var getMyIPAddresses = ConsoleServiceDSL.Instance.Get(ServiceConsoleOperation.HttpRequestGetMyIPAddress);
+            var getMyIPAddresses = ConsoleServiceDSL.Instance.Get(ServiceConsoleOperation.GetIpAddress);
             if (getMyIPAddresses != null && getMyIPAddresses.Count > 0)
             {
                 return getMyIPAddresses.FirstOrDefault();

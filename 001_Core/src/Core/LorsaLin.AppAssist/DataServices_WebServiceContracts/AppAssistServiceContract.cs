@@ -91,12 +91,12 @@ namespace LorsaLin.AppAssist
             BaseSilentPrintDSL baseSilentPrintDSL = null;
             switch ((SilentPrintType)silentPrintType)
             {
-                case SilentPrintType.Old:
+                case SilentPrintType.Adope:
                     {
                         baseSilentPrintDSL = new OldSilentPrintDSL();
                         break;
                     }
-                case SilentPrintType.New:
+                case SilentPrintType.Foxit:
                     {
                         baseSilentPrintDSL = new NewSilentPrintDSL();
                         break;

@@ -41,7 +41,7 @@ namespace LorsaLin.AppAssistServiceConsole
                     return;
                 }
 
-                var inputPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Join("\\", args));
+                var inputPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, string.Join(Path.DirectorySeparatorChar.ToString(), args));
                 if (!File.Exists(inputPath))
                 {
                     logger.Log($"Input file: '{inputPath}' is not exist", EventLogEntryType.Information);
@@ -70,7 +70,7 @@ namespace LorsaLin.AppAssistServiceConsole
                 var returnFileName = Path.GetFileName(inputPath)?.Trim() + "_return";
                 switch (serviceConsoleOperation)
                 {
-                    case AppAssist.Enums.ServiceConsoleOperation.PrintByPackage:
+                    case AppAssist.Enums.ServiceConsoleOperation.Print:
                         var printByPackage = new PrintingByPackageDSL(logger);
                         printByPackage.Print(fileContent[1], fileContent[2], fileContent.Length > 3 ? fileContent[3] : null);
                         break;
@@ -83,7 +83,7 @@ namespace LorsaLin.AppAssistServiceConsole
                             fileContent[fileContent.Length - 1]);
                         break;
 
-                    case AppAssist.Enums.ServiceConsoleOperation.PrintByApp:
+                    case AppAssist.Enums.ServiceConsoleOperation.PrintByPdfApplication:
                         var printByBrowserService = new PrintingByAppDSL(logger);
                         printByBrowserService.Print(fileContent[1], fileContent[2]);
                         break;
@@ -98,7 +98,7 @@ namespace LorsaLin.AppAssistServiceConsole
                         MethodReturnDSL.LogServiceOperationReturn(returnFileName, printerService.GetPrinterList());
                         break;
 
-                    case AppAssist.Enums.ServiceConsoleOperation.GetIPAddress:
+                    case AppAssist.Enums.ServiceConsoleOperation.GetIpAddress:
                         var ipAddressService = new IpAddressDSL(logger);
                         MethodReturnDSL.LogServiceOperationReturn(returnFileName, ipAddressService.GetMyIpAddress());
                         break;

@@ -90,7 +90,7 @@ namespace LorsaLin.AppAssist
             try
             {
                 logger.Log("Start print ==>  New barcode for patient " + patientName + " at printer :" + printerName, EventLogEntryType.Information);
-                ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.PrintWithRawPrint, new string[] { patientName, printedText, printerName });
+                ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.PrintByRawPrint, new string[] { patientName, printedText, printerName });
                 logger.Log("Printed Successfully ==>  New barcode for patient " + patientName + " at printer :" + printerName, EventLogEntryType.Information);
             }
             catch (Exception ex)

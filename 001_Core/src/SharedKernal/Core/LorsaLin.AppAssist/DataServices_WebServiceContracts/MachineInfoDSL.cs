@@ -107,7 +107,7 @@ namespace LorsaLin.AppAssist
             Entities.MachineInfo machineInfo = Get();
             if (machineInfo != null)
             {
-                return Helper_AesEncryptor.Encrypt(Newtonsoft.Json.JsonConvert.SerializeObject(machineInfo), "<encryption-key>", "<encryption-iv>");
+                return Helper_AesEncryptor.Encrypt(Newtonsoft.Json.JsonConvert.SerializeObject(machineInfo), "<encryption-key>", "<encryption-iv>!");
             }
             return null;
         }
@@ -256,7 +256,7 @@ namespace LorsaLin.AppAssist
 
         private string GetDeviceId()
         {
-            var items = ConsoleServiceDSL.Instance.Get(Enums.ServiceConsoleOperation.ReadDeviceId);
+            var items = ConsoleServiceDSL.Instance.Get(Enums.ServiceConsoleOperation.GetDeviceId);
             if (items == null || items.Count == 0)
             {
                 throw new ApplicationException("An error occurred while getting DeviceId");

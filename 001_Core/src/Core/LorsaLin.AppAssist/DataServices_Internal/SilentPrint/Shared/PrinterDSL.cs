@@ -8,7 +8,7 @@ namespace LorsaLin.AppAssist
     {
         internal static List<string> GetPrinterList()
         {
-            return ConsoleServiceDSL.Instance.Get(ServiceConsoleOperation.PrintSerivceGetPrinter);
+            return ConsoleServiceDSL.Instance.Get(ServiceConsoleOperation.GetPrinterList);
         }
 
         internal static string ValidatePrinterName(string printerName, List<string> installedPrinterList)

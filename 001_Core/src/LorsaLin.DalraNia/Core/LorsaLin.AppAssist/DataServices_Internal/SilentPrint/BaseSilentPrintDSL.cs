@@ -93,11 +93,11 @@ namespace LorsaLin.AppAssist
                 {
                     string pdfApplicationPath = PdfApplicationDSL.GetPdfApplicationPath();
                     logger.Log("Will use application: " + pdfApplicationPath + " to print", EventLogEntryType.Information);
-                    ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.PrintPDFByPdfReader, new string[] { pdfApplicationPath, "/t \"" + fullfilePath + "\" \"" + printer + "\"" });
+                    ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.PrintByPdfApplication, new string[] { pdfApplicationPath, "/t \"" + fullfilePath + "\" \"" + printer + "\"" });
                 }
                 else
                 {
-                    ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.PrinterPDFByGhostScript, new string[] { fullfilePath, printer });
+                    ConsoleServiceDSL.Instance.Run(ServiceConsoleOperation.Print, new string[] { fullfilePath, printer });
                 }
                 logger.Log("Printed Successfully ==>  " + fullfilePath + ", at printer: " + printer, EventLogEntryType.Information);
             }

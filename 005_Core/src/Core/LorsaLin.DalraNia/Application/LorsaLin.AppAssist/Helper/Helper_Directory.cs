@@ -46,6 +46,7 @@ namespace LorsaLin.AppAssistShared
         }
         public static void GuranteeDirectories(string[] directoriesPath)
         {
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
             SecurityIdentifier everyone = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
             NTAccount allUsers = everyone.Translate(typeof(NTAccount)) as NTAccount;
             String allUserGroup = allUsers.ToString();

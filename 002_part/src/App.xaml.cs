@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace LorsaLin.AppAssistClient
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,98 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using LorsaLin.AppAssistShared;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace LorsaLin.AppAssist.Tests
+{
+    [Collection("service")]
+    public class WebServiceTests
+    {
+        private readonly ServiceFixture service;
+
+        public WebServiceTests(ServiceFixture service)
+        {
+            this.service = service;
+        }
+
+        [Fact]
+        public void GetWelcomeMessage_AnswersWithCorsHeader()
+        {
+            var response = service.Client.GetAsync(ServiceFixture.ServiceUrl + "GetWelcomeMessage").Result;
+
+            Assert.Equal("\"Welcome\"", response.Content.ReadAsStringAsync().Result);
+            Assert.Equal("*", response.Headers.GetValues("Access-Control-Allow-Origin").Single());
+        }
+
+        [Fact]
+        public void Preflight_IsAnsweredByBaseService()
+        {
+            var request = new HttpRequestMessage(new HttpMethod("OPTIONS"), ServiceFixture.ServiceUrl + "Print");
+            request.Headers.Add("Origin", "http://lab.example");
+            var response = service.Client.SendAsync(request).Result;
+            var body = JObject.Parse(Newtonsoft.Json.JsonConvert.DeserializeObject<string>(response.Content.ReadAsStringAsync().Result));
+
+            Assert.Equal(HttpStatusCode.OK, response.StatusCode);
+            Assert.Contains("POST", response.Headers.GetValues("Access-Control-Allow-Methods").Single());
+            Assert.True((bool)body["returnStatus"]);
+            Assert.True((bool)body["entity"]);
+        }
+
+        [Fact]
+        public void DownloadFile_FetchesTheFileToEachPath()
+        {
+            service.Files["/lab-result.pdf"] = ServiceFixture.Pdf;
+            var folders = new[] { "a", "b" }.Select(x => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), x) + "/").ToArray();
+            folders.ToList().ForEach(x => Directory.CreateDirectory(x));
+
+            var response = service.Call("DownloadFile?url=" + Uri.EscapeDataString(ServiceFixture.FileUrl + "lab-result.pdf") +
+                "&localPaths=" + Uri.EscapeDataString(string.Join(",", folders)) + "&silentPrintType=1");
+
+            Assert.True((bool)response["returnStatus"]);
+            Assert.All(folders, x => Assert.Equal(ServiceFixture.Pdf, File.ReadAllText(x + "lab-result.pdf")));
+        }
+
+        [Fact]
+        public void GetMachineInfo_DescribesThisMachine()
+        {
+            var response = service.Call("GetMachineInfo");
+            var machineInfo = response["entity"];
+            var configuration = ConfigurationDSL.Instance;
+
+            Assert.True((bool)response["returnStatus"]);
+            Assert.Equal(Environment.MachineName, (string)machineInfo["machineName"]);
+            Assert.Equal(Environment.UserName, (string)machineInfo["userName"]);
+            Assert.True(IPAddress.TryParse((string)machineInfo["ipAddress"], out _));
+            Assert.Equal(ServiceFixture.RunConsole("GetDeviceId"), (string)machineInfo["deviceId"]);
+            Assert.Matches(@"^S-1-5-21-\d+-\d+-\d+$", (string)machineInfo["accountDomainSid"]);
+            Assert.NotEmpty((string)machineInfo["macAddress"]);
+            Assert.DoesNotContain("00:00:00:00:00:00", (string)machineInfo["macAddress"]);
+            Assert.Equal(configuration.GetVersion(), (string)machineInfo["version"]);
+            Assert.Equal(configuration.GetSilentPrintIsEnabled(), (bool)machineInfo["silentPrintIsEnabled"]);
+            // The board gives no usable serial here (no DMI table), so the computer SID stands in for it.
+            if (!File.Exists("/sys/class/dmi/id/board_serial"))
+                Assert.Equal((string)machineInfo["accountDomainSid"], (string)machineInfo["motherBoardSerialNumber"]);
+        }
+
+        [Fact]
+        public void GetMachineInfo_V2_DecryptsToTheMachineInfo()
+        {
+            var response = service.Call("GetMachineInfo_V2");
+            var machineInfo = JObject.Parse(Helper_AesEncryptor.Decrypt((string)response["entity"], "<encryption-key>", "<encryption-iv>!"));
+
+            Assert.True((bool)response["returnStatus"]);
+            Assert.Equal(Environment.MachineName, (string)machineInfo["MachineName"]);
+            Assert.Equal(ServiceFixture.RunConsole("GetDeviceId"), (string)machineInfo["DeviceId"]);
+        }
+
+        [Fact]
+        public void Client_GetDeviceId_ReadsItFromTheService()
+        {
+            Assert.Equal(ServiceFixture.RunConsole("GetDeviceId"), AppAssistClient.MachineInfoDSL.GetDeviceId());
+        }
+    }
+}
