@@ -36,8 +36,7 @@ namespace LorsaLin.AppAssist.Tests
         public ServiceFixture()
         {
             Assert.Equal(0, Run("sh", "../run-service.sh", ProgramFolder));
-            for (int i = 0; i < 100 && !IsServiceAnswering(); i++)
-                Thread.Sleep(200);
+            Assert.True(IsServiceAnswering());
 
             fileServer.Prefixes.Add(FileUrl);
             fileServer.Start();
@@ -69,14 +68,17 @@ namespace LorsaLin.AppAssist.Tests
 
         public bool IsServiceAnswering()
         {
-            try
+            for (int i = 0; i < 100; i++, Thread.Sleep(200))
             {
-                return Client.GetStringAsync(ServiceUrl + "GetWelcomeMessage").Result.Contains("Welcome");
+                try
+                {
+                    return Client.GetStringAsync(ServiceUrl + "GetWelcomeMessage").Result.Contains("Welcome");
+                }
+                catch (Exception)
+                {
+                }
             }
-            catch (Exception)
-            {
-                return false;
-            }
+            return false;
         }
 
         public static int Run(string fileName, string arguments, string workingDirectory)
@@ -104,8 +106,11 @@ namespace LorsaLin.AppAssist.Tests
             Directory.CreateDirectory(folder);
             File.WriteAllLines(Path.Combine(folder, argFileName), lines);
             Run("mono", "LorsaLin.AppAssistServiceConsole.exe ServiceConsole " + argFileName, ProgramFolder);
-            var returnPath = Path.Combine(folder, argFileName + "_return");
-            return File.Exists(returnPath) ? File.ReadAllText(returnPath).Trim() : "_error: " + File.ReadAllText(Path.Combine(folder, argFileName + "_error")).Trim();
+            var answerPath = Path.Combine(folder, argFileName + "_return");
+            if (File.Exists(answerPath))
+                return File.ReadAllText(answerPath).Trim();
+            answerPath = Path.Combine(folder, argFileName + "_error");
+            return File.Exists(answerPath) ? "_error: " + File.ReadAllText(answerPath).Trim() : "";
         }
 
         public static string[] Jobs(string printer)
