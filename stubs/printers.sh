@@ -5,7 +5,8 @@
 set -e
 jobs="${PRINTER_JOBS:-/tmp/appassist-printers}"
 [ $# -gt 0 ] || set -- LabPrinter:9101 BarcodePrinter:9102
-lpstat -r | grep -q "is running" || { cupsd; sleep 2; }
+lpstat -r | grep -q "is running" || cupsd
+for i in 1 2 3 4 5 6 7 8 9 10; do lpstat -r | grep -q "is running" && break; sleep 1; done
 for printer in "$@"; do
   name="${printer%%:*}" port="${printer##*:}"
   mkdir -p "$jobs/$name"
