@@ -31,7 +31,6 @@ namespace PdfiumViewer
         {
             var printDocument = new PrintDocument { DocumentName = fileName };
             int printedPages = 0;
-            printDocument.BeginPrint += (sender, args) => printedPages = 0;
             printDocument.PrintPage += (sender, args) => args.HasMorePages = ++printedPages < pageCount;
             return printDocument;
         }
