@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Resources;
+using System.Xml.Linq;
 using LorsaLin.AppAssistShared;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -93,6 +96,17 @@ namespace LorsaLin.AppAssist.Tests
         public void Client_GetDeviceId_ReadsItFromTheService()
         {
             Assert.Equal(ServiceFixture.RunConsole("GetDeviceId"), AppAssistClient.MachineInfoDSL.GetDeviceId());
+        }
+
+        [Fact]
+        public void Client_StartupUri_IsCompiledAtTheAssemblyRoot()
+        {
+            var app = XDocument.Load(Path.Combine(ServiceFixture.ProgramFolder, "..", "002_part", "src", "App.xaml"));
+            var baml = Path.ChangeExtension((string)app.Root.Attribute("StartupUri"), ".baml").ToLowerInvariant();
+            var assembly = typeof(AppAssistClient.MachineInfoDSL).Assembly;
+
+            using (var resources = new ResourceReader(assembly.GetManifestResourceStream("LorsaLin.AppAssistClient.g.resources")))
+                Assert.Contains(baml, resources.Cast<DictionaryEntry>().Select(x => (string)x.Key));
         }
     }
 }
