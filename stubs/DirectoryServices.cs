@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace System.DirectoryServices
 {
-    public class DirectoryEntry
+    public class DirectoryEntry : IDisposable
     {
         private readonly uint userId;
 
@@ -27,6 +27,10 @@ namespace System.DirectoryServices
                 var accounts = File.ReadAllLines("/etc/passwd").Select(x => x.Split(':')).Where(x => x.Length > 2 && uint.TryParse(x[2], out _));
                 return new DirectoryEntries(accounts.Select(x => new DirectoryEntry(uint.Parse(x[2]))).ToArray());
             }
+        }
+
+        public void Dispose()
+        {
         }
 
         public object InvokeGet(string propertyName)

@@ -12,7 +12,7 @@ namespace System.ServiceProcess
         Running = 4,
     }
 
-    public class ServiceController
+    public class ServiceController : IDisposable
     {
         private static readonly string ServicePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LorsaLin.AppAssistService.exe");
         private static readonly string LockFilePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "LorsaLin.AppAssistService.lock");
@@ -37,8 +37,16 @@ namespace System.ServiceProcess
                 return;
             using (var kill = Process.Start(new ProcessStartInfo("kill", process.Id.ToString()) { UseShellExecute = false }))
                 kill.WaitForExit();
-            for (int i = 0; i < 300 && Directory.Exists("/proc/" + process.Id); i++)
+        }
+
+        public void WaitForStatus(ServiceControllerStatus desiredStatus)
+        {
+            while (Status != desiredStatus)
                 Threading.Thread.Sleep(100);
+        }
+
+        public void Dispose()
+        {
         }
 
         private static Process GetServiceProcess()

@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using Microsoft.Win32;
 using Xunit;
 
@@ -34,6 +36,19 @@ namespace LorsaLin.AppAssist.Tests
 
             Assert.StartsWith("_error: ", answer);
             Assert.Contains("404", answer);
+
+            // A report handler that never answers: every try times out, and that is a failure too
+            var silentServer = new TcpListener(IPAddress.Loopback, 0);
+            silentServer.Start();
+            try
+            {
+                var url = $"http://127.0.0.1:{((IPEndPoint)silentServer.LocalEndpoint).Port}/PrintingHandler.ashx";
+                Assert.StartsWith("_error: ", ServiceFixture.RunConsole("DownloadFile", url, Path.GetTempFileName() + ".pdf"));
+            }
+            finally
+            {
+                silentServer.Stop();
+            }
         }
 
         [Fact]
@@ -109,6 +124,12 @@ namespace LorsaLin.AppAssist.Tests
 
             Assert.Equal("", ServiceFixture.RunConsole("PrintByRawPrint", "Patient 1", "^XA^FO50,50^BCN^FD12345^FS", "^XZ", "BarcodePrinter"));
             Assert.Equal("^XA^FO50,50^BCN^FD12345^FS\n^XZ", Assert.Single(ServiceFixture.NewJobs("BarcodePrinter", before, 1)));
+
+            // Characters of more than one byte in the ANSI code page (UTF-8 here) reach the printer whole
+            before = ServiceFixture.Jobs("BarcodePrinter");
+            Assert.Equal("", ServiceFixture.RunConsole("PrintByRawPrint", "Patient 2", "^XA^FDMüller Ærø^FS^XZ", "BarcodePrinter"));
+            Assert.Equal(Encoding.GetEncoding("ISO-8859-1").GetString(Encoding.Default.GetBytes("^XA^FDMüller Ærø^FS^XZ")),
+                Assert.Single(ServiceFixture.NewJobs("BarcodePrinter", before, 1)));
             Assert.StartsWith("_error: ", ServiceFixture.RunConsole("PrintByRawPrint", "Patient 1", "^XA^XZ", "NoSuchPrinter"));
         }
     }

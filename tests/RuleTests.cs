@@ -67,7 +67,7 @@ namespace LorsaLin.AppAssist.Tests
                 Assert.Equal(60, configuration.GetTimerIntervalInMinutes());
 
                 Write(path, "DownloadUrl", "https://elsewhere.example");
-                Assert.Equal("http://downloads.example", configuration.GetBaseDownloadUrl());
+                Assert.Equal("https://downloads.example", configuration.GetBaseDownloadUrl());
                 Assert.Equal("https://downloads.example", Read(path, "DownloadUrl"));
             }
             finally

@@ -43,20 +43,45 @@ namespace LorsaLin.AppAssist.Tests
             Assert.Contains("POST", response.Headers.GetValues("Access-Control-Allow-Methods").Single());
             Assert.True((bool)body["returnStatus"]);
             Assert.True((bool)body["entity"]);
+
+            // With AllowedOrigins set, only those origins get the CORS header, and other origins are refused
+            var configurationPath = Path.Combine(ServiceFixture.ProgramFolder, "Configuration.xml");
+            var configuration = File.ReadAllText(configurationPath);
+            try
+            {
+                File.WriteAllText(configurationPath, configuration.Replace("<AllowedOrigins>*</AllowedOrigins>", "<AllowedOrigins>http://lab.example</AllowedOrigins>"));
+                var allowedRequest = new HttpRequestMessage(new HttpMethod("OPTIONS"), ServiceFixture.ServiceUrl + "Print");
+                allowedRequest.Headers.Add("Origin", "http://lab.example");
+                var allowed = service.Client.SendAsync(allowedRequest).Result;
+                var refusedRequest = new HttpRequestMessage(HttpMethod.Get, ServiceFixture.ServiceUrl + "GetMachineInfo");
+                refusedRequest.Headers.Add("Origin", "http://other.example");
+                var refused = service.Client.SendAsync(refusedRequest).Result;
+
+                Assert.Equal("http://lab.example", allowed.Headers.GetValues("Access-Control-Allow-Origin").Single());
+                Assert.False(refused.Headers.Contains("Access-Control-Allow-Origin"));
+                Assert.Contains("Origin is not allowed", refused.Content.ReadAsStringAsync().Result);
+            }
+            finally
+            {
+                File.WriteAllText(configurationPath, configuration);
+            }
         }
 
         [Fact]
         public void DownloadFile_FetchesTheFileToEachPath()
         {
             service.Files["/lab-result.pdf"] = ServiceFixture.Pdf;
-            var folders = new[] { "a", "b" }.Select(x => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), x) + "/").ToArray();
+            var folders = new[] { "a/", "b" }.Select(x => Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"), x)).ToArray();
             folders.ToList().ForEach(x => Directory.CreateDirectory(x));
 
             var response = service.Call("DownloadFile?url=" + Uri.EscapeDataString(ServiceFixture.FileUrl + "lab-result.pdf") +
                 "&localPaths=" + Uri.EscapeDataString(string.Join(",", folders)) + "&silentPrintType=1");
+            var missing = service.Call("DownloadFile?url=" + Uri.EscapeDataString(ServiceFixture.FileUrl + "missing.pdf") +
+                "&localPaths=" + Uri.EscapeDataString(folders[0]) + "&silentPrintType=1");
 
             Assert.True((bool)response["returnStatus"]);
-            Assert.All(folders, x => Assert.Equal(ServiceFixture.Pdf, File.ReadAllText(x + "lab-result.pdf")));
+            Assert.All(folders, x => Assert.Equal(ServiceFixture.Pdf, File.ReadAllText(Path.Combine(x, "lab-result.pdf"))));
+            Assert.False((bool)missing["returnStatus"]);
         }
 
         [Fact]

@@ -60,7 +60,9 @@ int CreateProcessAsUser(void *token, const char *applicationName, const char *co
 {
     char *args = strdup(commandLine ? commandLine : ""), *argv[64] = { "mono", (char *)applicationName };
     int argc = 2;
-    for (char *arg = strtok(args, " \t"); arg && argc < 63; arg = strtok(NULL, " \t"))
+    /* As on Windows, the command line's first token is the program's own name: quoted, or up to the first blank. */
+    char *rest = *args == '"' ? strchr(args + 1, '"') : args + strcspn(args, " \t");
+    for (char *arg = strtok(rest ? rest + (*rest == '"') : "", " \t"); arg && argc < 63; arg = strtok(NULL, " \t"))
         argv[argc++] = arg;
     argv[argc] = NULL;
 

@@ -30,7 +30,7 @@ namespace LorsaLin.AppAssist
 
             try
             {
-                result = (T)Convert.ChangeType(obj, typeof(T));
+                result = (T)Convert.ChangeType(obj, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
                 return true;
             }
             catch

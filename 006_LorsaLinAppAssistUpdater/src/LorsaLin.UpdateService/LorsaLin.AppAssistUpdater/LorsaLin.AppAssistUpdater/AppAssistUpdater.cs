@@ -65,12 +65,14 @@ namespace LorsaLin.AppAssistUpdater
                             break;
                         case ServiceControllerStatus.Stopped:
                             serviceController.Stop();
+                            serviceController.WaitForStatus(ServiceControllerStatus.Stopped);
                             break;
                     }
                 }
             }
 
-            return serviceController.Status;
+            using (serviceController)
+                return serviceController.Status;
         }
 
         private void OpenOrCloseNTAppDesktop(bool toOpen)

@@ -13,7 +13,14 @@ namespace LorsaLin.AppAssist
         {
             if (WebOperationContext.Current != null)
             {
-                WebOperationContext.Current.OutgoingResponse.Headers.Add("Access-Control-Allow-Origin", "*");
+                string origin = WebOperationContext.Current.IncomingRequest.Headers["Origin"];
+                string allowedOrigins = ConfigurationDSL.Instance.GetAllowedOrigins();
+                if (allowedOrigins == "*")
+                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Access-Control-Allow-Origin", "*");
+                else if (allowedOrigins.Split(',').Any(x => string.Equals(x.Trim(), origin, StringComparison.OrdinalIgnoreCase)))
+                    WebOperationContext.Current.OutgoingResponse.Headers.Add("Access-Control-Allow-Origin", origin);
+                else
+                    this.IsOriginRefused = !string.IsNullOrEmpty(origin);
                 if (WebOperationContext.Current.IncomingRequest.Headers != null && WebOperationContext.Current.IncomingRequest.Headers.AllKeys != null &&
                     WebOperationContext.Current.IncomingRequest.Headers.AllKeys.Contains("Origin", StringComparer.CurrentCultureIgnoreCase) &&
                     WebOperationContext.Current.IncomingRequest.Method == "OPTIONS")
@@ -27,6 +34,8 @@ namespace LorsaLin.AppAssist
 
         private bool IsPreflightMethod { get; set; }
 
+        private bool IsOriginRefused { get; set; }
+
         protected delegate T ExecuteDelegate<T>(out Helper_ILogger helper_Logger);
 
         protected string Execute<TOutput>(ExecuteDelegate<TOutput> processDelegate, string methodName)
@@ -34,6 +43,10 @@ namespace LorsaLin.AppAssist
             Helper_ILogger helper_Logger = null;
             try
             {
+                if (this.IsOriginRefused)
+                {
+                    throw new ApplicationException("Origin is not allowed");
+                }
                 if (this.IsPreflightMethod)
                 {
                     return GetResponse(true, true, null);

@@ -241,8 +241,9 @@ namespace LorsaLin.AppAssist
 
         private string GetComputerSid()
         {
-            var computerDirectoryEntry = new DirectoryEntry(string.Format("WinNT://{0},Computer", Environment.MachineName));
-            var computerSid = new SecurityIdentifier((byte[])computerDirectoryEntry.Children.Cast<DirectoryEntry>().First().InvokeGet("objectSID"), 0);
+            using var computerDirectoryEntry = new DirectoryEntry(string.Format("WinNT://{0},Computer", Environment.MachineName));
+            using var firstChild = computerDirectoryEntry.Children.Cast<DirectoryEntry>().First();
+            var computerSid = new SecurityIdentifier((byte[])firstChild.InvokeGet("objectSID"), 0);
             return computerSid.AccountDomainSid.Value;
         }
 

@@ -164,7 +164,7 @@ namespace LorsaLin.AppAssist
                             success = CreateProcessAsUser(
                                 hImpersonationToken,
                                 childProcName,
-                                arguments,
+                                "\"" + childProcName + "\" " + arguments,
                                 IntPtr.Zero,
                                 IntPtr.Zero,
                                 false,

@@ -78,13 +78,13 @@ namespace LorsaLin.AppAssistServiceConsole
                     }
                 }
 
-                if (counter > 15)
+                if (counter > 15 && !File.Exists(downloadPath))
                 {
                     if (exceptionQueue.Count > 0)
                     {
                         throw exceptionQueue.Last();
                     }
-                    break;
+                    throw new TimeoutException($"'{url}' was not downloaded at '{downloadPath}'");
                 }
 
             } while (!File.Exists(downloadPath));
@@ -104,8 +104,18 @@ namespace LorsaLin.AppAssistServiceConsole
             using var response = httpClient.GetAsync(url).Result;
             response.EnsureSuccessStatusCode();
             var contentStream = response.Content.ReadAsStreamAsync().Result;
-            using var filestream = File.Create(downloadPath);
-            contentStream.CopyTo(filestream);
+            // Each try writes its own file, which takes the download's name only once it is whole
+            string tryPath = downloadPath + "_" + Guid.NewGuid().ToString("N");
+            try
+            {
+                using (var filestream = File.Create(tryPath))
+                    contentStream.CopyTo(filestream);
+                File.Move(tryPath, downloadPath);
+            }
+            finally
+            {
+                File.Delete(tryPath);
+            }
         }
     }
 }

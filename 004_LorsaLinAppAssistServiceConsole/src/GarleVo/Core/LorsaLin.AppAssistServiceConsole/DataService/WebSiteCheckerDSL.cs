@@ -7,15 +7,29 @@ namespace LorsaLin.AppAssistServiceConsole
         public static bool IsReachable(string hostNameOrAddress)
         {
             using var PingSender = new Ping();
-            PingReply reply = PingSender.Send(hostNameOrAddress);
-            return reply != null && reply.Status == IPStatus.Success;
+            try
+            {
+                PingReply reply = PingSender.Send(hostNameOrAddress);
+                return reply != null && reply.Status == IPStatus.Success;
+            }
+            catch (PingException)
+            {
+                return false;
+            }
         }
 
         public static bool IsConnectedToInternet()
         {
             using var PingSender = new Ping();
-            PingReply reply = PingSender.Send("www.google.com");
-            return reply != null && reply.Status == IPStatus.Success;
+            try
+            {
+                PingReply reply = PingSender.Send("www.google.com");
+                return reply != null && reply.Status == IPStatus.Success;
+            }
+            catch (PingException)
+            {
+                return false;
+            }
         }
     }
 }

@@ -33,6 +33,8 @@ namespace LorsaLin.AppAssistServiceConsole
                 };
 
                 process.Start();
+                process.BeginOutputReadLine();
+                process.BeginErrorReadLine();
 
                 // Kill process on timeout
                 if (processTimeoutInSeconds <= 0)

@@ -2,6 +2,7 @@ using LorsaLin.AppAssistShared;
 using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace LorsaLin.AppAssistServiceConsole
 {
@@ -54,11 +55,12 @@ namespace LorsaLin.AppAssistServiceConsole
             }
 
             IntPtr bytes = Marshal.StringToCoTaskMemAnsi(text);
+            int byteCount = Encoding.Default.GetByteCount(text);
             try
             {
                 var docInfo = new DOC_INFO_1() { pDocName = name, pDatatype = "RAW" };
                 bool isWritten = StartDocPrinter(printerHandle, 1, ref docInfo) && StartPagePrinter(printerHandle) &&
-                    WritePrinter(printerHandle, bytes, text.Length, out int written) && written == text.Length;
+                    WritePrinter(printerHandle, bytes, byteCount, out int written) && written == byteCount;
                 isWritten = EndPagePrinter(printerHandle) & EndDocPrinter(printerHandle) & isWritten;
                 if (!isWritten)
                 {

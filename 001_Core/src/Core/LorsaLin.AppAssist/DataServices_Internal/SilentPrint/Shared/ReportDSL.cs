@@ -32,13 +32,15 @@ namespace LorsaLin.AppAssist
                     }
                     else
                     {
-                        fileName = item + Path.GetFileName(url);
+                        fileName = Path.Combine(item, Path.GetFileName(url));
                     }
                     DownloadSingleFile(url, fileName, logger);
                 }
             }
-            catch
+            catch (Exception ex)
             {
+                logger.Log(ex);
+                throw;
             }
         }
 

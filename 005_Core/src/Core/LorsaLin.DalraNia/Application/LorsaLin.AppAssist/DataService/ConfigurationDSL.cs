@@ -17,6 +17,7 @@ namespace LorsaLin.AppAssistShared
         private const string UpdateTimeIntervalInHours = nameof(UpdateTimeIntervalInHours);
         private const string SilentPrintEnabled = nameof(SilentPrintEnabled);
         private const string BaseLogDirectoryPath = nameof(BaseLogDirectoryPath);
+        private const string AllowedOrigins = nameof(AllowedOrigins);
 
         private readonly string configurationPath;
 
@@ -47,6 +48,21 @@ namespace LorsaLin.AppAssistShared
         }
 
         /// <summary>
+        /// The web origins that may call the service, comma separated; "*" (also when the key is missing) lets every origin call it.
+        /// </summary>
+        public string GetAllowedOrigins()
+        {
+            try
+            {
+                return GetConfigurationValue<string>(AllowedOrigins).Trim();
+            }
+            catch (ApplicationException)
+            {
+                return "*";
+            }
+        }
+
+        /// <summary>
         /// Return the production download url.
         /// If the configured DownloadUrl differs from it, Configuration.xml is updated.
         /// </summary>
@@ -63,7 +79,7 @@ namespace LorsaLin.AppAssistShared
                 UpdateConfigurationValue(DownloadUrl, ProductionUrl);
             }
 
-            return ProductionUrl.Replace("https://", "http://");
+            return ProductionUrl;
         }
         
 
@@ -71,8 +87,8 @@ namespace LorsaLin.AppAssistShared
         {
             try
             {
-                int updateTimeIntervalInHours = GetConfigurationValue<int>(UpdateTimeIntervalInHours);
-                return updateTimeIntervalInHours > 0 ? updateTimeIntervalInHours * 60 : 120;
+                float updateTimeIntervalInHours = GetConfigurationValue<float>(UpdateTimeIntervalInHours);
+                return updateTimeIntervalInHours > 0 ? (int)(updateTimeIntervalInHours * 60) : 120;
             }
             catch(Exception exception)
             {

@@ -26,8 +26,7 @@ namespace LorsaLin.AppAssistShared
                     {
                         Helper_Directory.GuranteeDirectories(new string[]
                         {
-                            ServiceConsoleInfoPath,
-                            UpdateDirectoryPath
+                            ServiceConsoleInfoPath
                         });
                         IsDirectoriesGuranteedBefore = true;
                     }

@@ -51,7 +51,7 @@ namespace LorsaLin.AppAssistShared
             NTAccount allUsers = everyone.Translate(typeof(NTAccount)) as NTAccount;
             String allUserGroup = allUsers.ToString();
 
-            FileSystemAccessRule Rule = new FileSystemAccessRule(allUserGroup, FileSystemRights.FullControl, AccessControlType.Allow);
+            FileSystemAccessRule Rule = new FileSystemAccessRule(allUserGroup, FileSystemRights.ReadAndExecute | FileSystemRights.Write, AccessControlType.Allow);
             DirectorySecurity DirSecurity = new DirectorySecurity();
             DirSecurity.AddAccessRule(Rule);
 

@@ -35,7 +35,7 @@ namespace LorsaLin.AppAssistShared
 
         public static void Log(string message, EventLogEntryType entryType = EventLogEntryType.Error)
         {
-            WriteEventLogEntry(EventSource, EventLogName, new List<string>() { message }, null, EventLogEntryType.Error);
+            WriteEventLogEntry(EventSource, EventLogName, new List<string>() { message }, null, entryType);
         }
 
         public static void Log(string eventSource, string eventLogName, string message, EventLogEntryType entryType)
@@ -74,7 +74,7 @@ namespace LorsaLin.AppAssistShared
 
                 }
 
-                EventLog eventLog = new EventLog()
+                using EventLog eventLog = new EventLog()
                 {
                     Source = eventSource,
                 };

@@ -57,7 +57,7 @@ namespace LorsaLin.AppAssistShared
                     {
                         foreach (var key in (ex as NullReferenceException).Data.Keys)
                         {
-                            lines.Add(key.ToString() + " : " + (ex as NullReferenceException).Data[key].ToString());
+                            lines.Add(key.ToString() + " : " + (ex as NullReferenceException).Data[key]?.ToString());
                         }
                     }
                 }
