@@ -126,7 +126,7 @@ namespace LorsaLin.AppAssist.Tests
         [Fact]
         public void Client_StartupUri_IsCompiledAtTheAssemblyRoot()
         {
-            var app = XDocument.Load(Path.Combine(ServiceFixture.ProgramFolder, "..", "002_part", "src", "App.xaml"));
+            var app = XDocument.Load(Path.Combine(ServiceFixture.ProgramFolder, "..", "LorsaLin.AppAssistClient", "App.xaml"));
             var baml = Path.ChangeExtension((string)app.Root.Attribute("StartupUri"), ".baml").ToLowerInvariant();
             var assembly = typeof(AppAssistClient.MachineInfoDSL).Assembly;
 
