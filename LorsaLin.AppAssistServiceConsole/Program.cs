@@ -84,13 +84,13 @@ namespace LorsaLin.AppAssistServiceConsole
                         break;
 
                     case AppAssist.Enums.ServiceConsoleOperation.PrintByPdfApplication:
-                        var printByBrowserService = new PrintingByAppDSL(logger);
-                        printByBrowserService.Print(fileContent[1], fileContent[2]);
+                        var printByApplication = new PrintingByAppDSL(logger);
+                        printByApplication.Print(fileContent[1], fileContent[2]);
                         break;
 
                     case AppAssist.Enums.ServiceConsoleOperation.DownloadFile:
-                        var webSiteOperation = new DownloadFileDSL(logger);
-                        webSiteOperation.DownloadFile(fileContent[1], fileContent[2]);
+                        var downloadFileService = new DownloadFileDSL(logger);
+                        downloadFileService.DownloadFile(fileContent[1], fileContent[2]);
                         break;
 
                     case AppAssist.Enums.ServiceConsoleOperation.GetPrinterList:
@@ -104,8 +104,8 @@ namespace LorsaLin.AppAssistServiceConsole
                         break;
 
                     case AppAssist.Enums.ServiceConsoleOperation.GetDeviceId:
-                        var service = new DeviceIdentificationDSL(logger);
-                        MethodReturnDSL.LogServiceOperationReturn(returnFileName, service.GetDeviceId());
+                        var deviceIdentificationService = new DeviceIdentificationDSL(logger);
+                        MethodReturnDSL.LogServiceOperationReturn(returnFileName, deviceIdentificationService.GetDeviceId());
                         break;
                 }
 

@@ -85,22 +85,22 @@ namespace LorsaLin.AppAssistUpdater
                     return;
                 }
 
-                ProcessStartInfo addduser = new ProcessStartInfo(path);
-                addduser.UseShellExecute = false;
-                addduser.RedirectStandardError = true;
-                addduser.RedirectStandardInput = true;
-                addduser.RedirectStandardOutput = true;
-                addduser.CreateNoWindow = true;
-                addduser.ErrorDialog = false;
-                addduser.Verb = "runas";
-                Process.Start(addduser);
+                ProcessStartInfo startInfo = new ProcessStartInfo(path);
+                startInfo.UseShellExecute = false;
+                startInfo.RedirectStandardError = true;
+                startInfo.RedirectStandardInput = true;
+                startInfo.RedirectStandardOutput = true;
+                startInfo.CreateNoWindow = true;
+                startInfo.ErrorDialog = false;
+                startInfo.Verb = "runas";
+                Process.Start(startInfo);
             }
             else
             {
-                var psi = Process.GetProcesses().Where(x => x.ProcessName == "LorsaLin.AppAssistClient")?.ToArray();
-                if (psi != null && psi.Length != 0)
+                var processes = Process.GetProcesses().Where(x => x.ProcessName == "LorsaLin.AppAssistClient")?.ToArray();
+                if (processes != null && processes.Length != 0)
                 {
-                    foreach (var p in psi)
+                    foreach (var p in processes)
                     {
                         p.Kill();
                     }

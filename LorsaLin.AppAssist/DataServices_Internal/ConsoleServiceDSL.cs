@@ -76,12 +76,12 @@ namespace LorsaLin.AppAssist
 
                 string argFileName = Guid.NewGuid().ToString("N") + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfffff");
 
-                using (var sr = new StreamWriter(Path.Combine(ServiceDirectoriesDSL.Instance.ServiceConsoleInfoPath, argFileName)))
+                using (var writer = new StreamWriter(Path.Combine(ServiceDirectoriesDSL.Instance.ServiceConsoleInfoPath, argFileName)))
                 {
-                    sr.WriteLine(serviceConsoleOperation.ToString());
+                    writer.WriteLine(serviceConsoleOperation.ToString());
                     if (args != null && args.Length != 0)
                         foreach (var arg in args)
-                            sr.WriteLine(arg);
+                            writer.WriteLine(arg);
                 }
                 string processArgs = " ServiceConsole " + argFileName;
                 if (new ServiceConsoleOperation[] { ServiceConsoleOperation.GetDeviceId, ServiceConsoleOperation.DownloadFile }.Contains(serviceConsoleOperation))

@@ -16,10 +16,10 @@ namespace LorsaLin.AppAssist
 
         internal static string GetMyIPAddress()
         {
-            var getMyIPAddresses = ConsoleServiceDSL.Instance.Get(ServiceConsoleOperation.GetIpAddress);
-            if (getMyIPAddresses != null && getMyIPAddresses.Count > 0)
+            var myIPAddresses = ConsoleServiceDSL.Instance.Get(ServiceConsoleOperation.GetIpAddress);
+            if (myIPAddresses != null && myIPAddresses.Count > 0)
             {
-                return getMyIPAddresses.FirstOrDefault();
+                return myIPAddresses.FirstOrDefault();
             }
             return string.Empty;
         }

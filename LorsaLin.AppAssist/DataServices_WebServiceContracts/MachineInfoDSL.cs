@@ -88,10 +88,10 @@ namespace LorsaLin.AppAssist
             {
                 List<NetworkAdapterConfiguration> networkAdapterConfigurations = GetNetworkAdapterConfigurations();
 
-                string temp = string.Join(",", networkAdapterConfigurations.Where(x => !string.IsNullOrWhiteSpace(x.MacAddress)).
+                string macAddresses = string.Join(",", networkAdapterConfigurations.Where(x => !string.IsNullOrWhiteSpace(x.MacAddress)).
                     Select(x => x.MacAddress.Trim()).Distinct());
 
-                machineInfo.MacAddress = FilterMacAddress(temp);
+                machineInfo.MacAddress = FilterMacAddress(macAddresses);
             });
 
             Task.WhenAll(new[] { task01, task02, task03, task04, task05, task06, task07, task08 }).Wait();
@@ -168,10 +168,10 @@ namespace LorsaLin.AppAssist
                                         return items;
                                     }
 
-                                    var temp = propertiesName.FirstOrDefault(x => x.Trim().ToLower() == propertyData.Name.ToLower());
-                                    if (temp != null)
+                                    var propertyName = propertiesName.FirstOrDefault(x => x.Trim().ToLower() == propertyData.Name.ToLower());
+                                    if (propertyName != null)
                                     {
-                                        items.Add(temp, propertyData.Value != null ? propertyData.Value.ToString().Trim() : null);
+                                        items.Add(propertyName, propertyData.Value != null ? propertyData.Value.ToString().Trim() : null);
                                     }
                                 }
                             }

@@ -179,17 +179,17 @@ namespace LorsaLin.AppAssist
                             {
                                 try
                                 {
-                                    var printProcess = Process.GetProcesses().FirstOrDefault(x => x.Id == procInfo.dwProcessId);
-                                    if (printProcess != null)
+                                    var childProcess = Process.GetProcesses().FirstOrDefault(x => x.Id == procInfo.dwProcessId);
+                                    if (childProcess != null)
                                     {
-                                        for (var counter = 0; !printProcess.HasExited && counter <= 6000; counter++)
+                                        for (var counter = 0; !childProcess.HasExited && counter <= 6000; counter++)
                                         {
                                             Thread.Sleep(50);
                                         }
 
-                                        if (!printProcess.HasExited)
+                                        if (!childProcess.HasExited)
                                         {
-                                            printProcess.Kill();
+                                            childProcess.Kill();
                                         }
                                     }
                                 }

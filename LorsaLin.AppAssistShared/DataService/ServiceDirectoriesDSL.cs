@@ -38,12 +38,12 @@ namespace LorsaLin.AppAssistShared
         {
             get
             {
-                string serviceConsoleWindowPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceConsole");
-                if (!Directory.Exists(serviceConsoleWindowPath))
+                string serviceConsoleInfoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ServiceConsole");
+                if (!Directory.Exists(serviceConsoleInfoPath))
                 {
-                    Directory.CreateDirectory(serviceConsoleWindowPath);
+                    Directory.CreateDirectory(serviceConsoleInfoPath);
                 }
-                return serviceConsoleWindowPath;
+                return serviceConsoleInfoPath;
             }
         }
 

@@ -28,9 +28,9 @@ namespace LorsaLin.AppAssist
                 }
             if (printerPriority.Count > 1)
             {
-                var p1 = printerPriority.FirstOrDefault(x => x.ToLower().Trim() == printerName.ToLower().Trim());
-                if (p1 != null)
-                    return p1;
+                var exactPrinterName = printerPriority.FirstOrDefault(x => x.ToLower().Trim() == printerName.ToLower().Trim());
+                if (exactPrinterName != null)
+                    return exactPrinterName;
             }
             return printerPriority.FirstOrDefault();
         }
