@@ -7,9 +7,7 @@ namespace LorsaLin.AppAssistClient
     {
         public static ConfigurationDTO GetConfiguration()
         {
-            var configurationDto = ConfigurationDSL.Instance.GetConfiguration();
-            
-            return configurationDto;
+            return ConfigurationDSL.Instance.GetConfiguration();
         }
         
         public static void UpdateSlientPrint(bool isEnabled)

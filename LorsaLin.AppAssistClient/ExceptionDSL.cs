@@ -28,9 +28,9 @@ namespace LorsaLin.AppAssistClient
 
                     if (currentException is NullReferenceException)
                     {
-                        foreach (var key in ((NullReferenceException)currentException).Data.Keys)
+                        foreach (var key in currentException.Data.Keys)
                         {
-                            exceptionDetail.Append(key.ToString() + " : " + ((NullReferenceException)currentException).Data[key].ToString());
+                            exceptionDetail.Append(key.ToString() + " : " + currentException.Data[key].ToString());
                         }
                     }
 
@@ -48,15 +48,15 @@ namespace LorsaLin.AppAssistClient
         {
             StringBuilder exceptionDetail = new StringBuilder();
 
-            StackFrame[] stackFrame = stackTrace.GetFrames();
-            foreach (StackFrame stackSingleFrame in stackFrame)
+            StackFrame[] stackFrames = stackTrace.GetFrames();
+            foreach (StackFrame stackFrame in stackFrames)
             {
-                MethodBase methodBase = stackSingleFrame.GetMethod();
+                MethodBase methodBase = stackFrame.GetMethod();
                 if (methodBase != null && methodBase.DeclaringType != null)
                 {
                     exceptionDetail.Append("File: " + methodBase.DeclaringType.FullName);
                     exceptionDetail.Append(", Method: " + methodBase.Name);
-                    exceptionDetail.Append(", LineNumber: " + stackSingleFrame.GetFileLineNumber());
+                    exceptionDetail.Append(", LineNumber: " + stackFrame.GetFileLineNumber());
                     exceptionDetail.Append(Environment.NewLine);
                 }
             }

@@ -16,8 +16,7 @@ namespace LorsaLin.AppAssistClient
             {
                 if (response != null && response.IsSuccessStatusCode)
                 {
-                    var result = response.Content.ReadAsStringAsync().Result;
-                    return result;
+                    return response.Content.ReadAsStringAsync().Result;
                 }
 
                 return null;

@@ -23,8 +23,7 @@ namespace LorsaLin.AppAssistClient
 
             httpResponse = JsonConvert.DeserializeObject<string>(httpResponse);
 
-            var machineInfo = JsonConvert.DeserializeObject<ResponseEntityInfo<MachineInfo>>(httpResponse);
-            return machineInfo?.Entity;
+            return JsonConvert.DeserializeObject<ResponseEntityInfo<MachineInfo>>(httpResponse)?.Entity;
         }
     }
 }

@@ -20,13 +20,12 @@ namespace LorsaLin.AppAssist
         {
             get
             {
-                var settings = new JsonSerializerSettings
+                return new JsonSerializerSettings
                 {
                     ContractResolver = new CamelCasePropertyNamesContractResolver(),
                     DateTimeZoneHandling = DateTimeZoneHandling.Utc,
                     DateParseHandling = DateParseHandling.DateTime,
                 };
-                return settings;
             }
         }
     }

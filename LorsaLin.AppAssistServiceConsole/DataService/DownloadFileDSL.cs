@@ -20,7 +20,7 @@ namespace LorsaLin.AppAssistServiceConsole
 
         internal void DownloadFile(string url, string downloadPath)
         {
-            if (url.ToLower().Contains("PrintingHandler.ashx".Trim().ToLower()))
+            if (url.ToLower().Contains("PrintingHandler.ashx".ToLower()))
             {
                 DownloadFileWithRetry(url, downloadPath);
             }

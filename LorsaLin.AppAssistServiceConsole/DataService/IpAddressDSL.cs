@@ -14,8 +14,7 @@ namespace LorsaLin.AppAssistServiceConsole
         {
             try
             {
-                var localAddress = GetLocalIPAddress();
-                return localAddress ?? string.Empty;
+                return GetLocalIPAddress() ?? string.Empty;
             }
             catch (Exception)
             {

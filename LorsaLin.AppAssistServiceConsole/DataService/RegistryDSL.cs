@@ -1,5 +1,4 @@
 using Microsoft.Win32;
-using RegistryHive = Microsoft.Win32.RegistryHive;
 
 namespace LorsaLin.AppAssistServiceConsole
 {
@@ -32,8 +31,7 @@ namespace LorsaLin.AppAssistServiceConsole
             {
                 return null;
             }
-            var result = rk.GetValue(name, string.Empty);
-            return result?.ToString();
+            return rk.GetValue(name, string.Empty)?.ToString();
         }
     }
 }

@@ -55,9 +55,9 @@ namespace LorsaLin.AppAssistShared
                     lines.AddRange(Helper_Exception.GetDetailedMessage(ex));
                     if (ex is NullReferenceException)
                     {
-                        foreach (var key in (ex as NullReferenceException).Data.Keys)
+                        foreach (var key in ex.Data.Keys)
                         {
-                            lines.Add(key.ToString() + " : " + (ex as NullReferenceException).Data[key]?.ToString());
+                            lines.Add(key.ToString() + " : " + ex.Data[key]?.ToString());
                         }
                     }
                 }

@@ -44,8 +44,8 @@ namespace LorsaLin.AppAssist
                     {
                         for (int x = 0; x + 1 < patientDataArray.Length; x = x + 2)
                         {
-                            printerBarCode = patientDataArray[x + 1].ToString();
-                            patientDataText = patientDataArray[x].ToString();
+                            printerBarCode = patientDataArray[x + 1];
+                            patientDataText = patientDataArray[x];
                             PrintByRawPrint(printerBarCode, patientDataText, printerName);
                         }
                     }

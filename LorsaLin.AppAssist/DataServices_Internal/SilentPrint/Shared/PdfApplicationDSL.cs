@@ -30,7 +30,7 @@ namespace LorsaLin.AppAssist
                 if (directories != null && directories.Length > 0)
                     foreach (var directory in directories.OrderByDescending(x => x))
                     {
-                        string path = Path.Combine(directory, @"Reader\AcroRd32.exe").ToString();
+                        string path = Path.Combine(directory, @"Reader\AcroRd32.exe");
                         if (File.Exists(path))
                             return path;
                     }
