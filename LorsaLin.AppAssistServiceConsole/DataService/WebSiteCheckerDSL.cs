@@ -20,16 +20,7 @@ namespace LorsaLin.AppAssistServiceConsole
 
         public static bool IsConnectedToInternet()
         {
-            using var PingSender = new Ping();
-            try
-            {
-                PingReply reply = PingSender.Send("www.google.com");
-                return reply != null && reply.Status == IPStatus.Success;
-            }
-            catch (PingException)
-            {
-                return false;
-            }
+            return IsReachable("www.google.com");
         }
     }
 }
